@@ -9,7 +9,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.Utils;
 using DevExpress.XtraBars;
-using DevExpress.XtraEditors.Container;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraTreeList;
 using Microsoft.Extensions.Logging;
@@ -23,12 +22,9 @@ using PELDEBEX.Client.Framework;
 using PELDEBEX.Client.Framework.Attributes;
 using PELDEBEX.Client.Framework.Background.EventArgs;
 using PELDEBEX.Client.Framework.Background.Types;
-using PELDEBEX.Client.Framework.BaseWorker;
-using PELDEBEX.Client.Framework.Business;
 using PELDEBEX.Client.Framework.Calendar.Action.EventArgs;
 using PELDEBEX.Client.Framework.Calendar.Viewer.EventArgs;
 using PELDEBEX.Client.Framework.Default.EventArgs;
-using PELDEBEX.Client.Framework.Default.Types;
 using PELDEBEX.Client.Framework.Main.BusinessPanel.EventArgs;
 using PELDEBEX.Client.Framework.Main.NewItemPanel;
 using PELDEBEX.Client.Framework.Main.PreviewPanel.EventArgs;
@@ -230,7 +226,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
 		{
 			try
 			{
-				loadWorker = new LoadWorker(this);
+				loadWorker = new LoadWorker(this, server.CalendarDB);
 				loadWorker.Run(true, true, false, Global.Global.FrmMain);
 			}
 			catch (Exception exp)
@@ -646,7 +642,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
 			TreeList.IfLoading = true;
 			try
 			{
-				LoadWorker worker = new LoadWorker(this);
+				LoadWorker worker = new LoadWorker(this, server.CalendarDB);
 				worker.Run(false, false, false, null);
 			}
 			finally
@@ -910,7 +906,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
 				_downloadWorker.BeginRun(new List<NewCalendarEventArgs>
 										{
 											currentLog
-										}, false, false);
+										}, false, true);
 			}
 			catch (Exception exp)
 			{

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
+using System.Windows.Forms;
 using PELDEBEX.Client.Access.Proxy;
 using PELDEBEX.Library.BaseTreeList;
 using PELDEBEX.ServerCluster.Object;
@@ -37,8 +39,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
         protected override string Download(NewCalendarEventArgs args, bool ifRaiseProgress)
         {
             // The DB is fetched on every call and kept in m_db so CancelDownload can reach the
-            // same instance that is transferring; a cancel before the first download finds m_db
-            // null.
+            // same instance that is transferring.
             m_db = ServerProvider.Server.CalendarDB;
             if (ifRaiseProgress)
             {
@@ -77,8 +78,8 @@ namespace PELDEBEX.Client.Calendar.LogPanel
         protected override void CancelDownload()
         {
             // Cancels through the DB last fetched by Download, so a cancel affects whichever
-            // transfer that instance has running.
-            m_db.CancelFileUpload();
+            // transfer that instance has running; before the first download there is none.
+            m_db?.CancelFileUpload();
         }
     }
 
@@ -251,6 +252,61 @@ namespace PELDEBEX.Client.Calendar.LogPanel
         {
             m_treeList = treeList;
             m_itemType = PELDEBEX.ServerCluster.Object.ItemType.Calendar;
+        }
+    }
+
+    /// <summary>
+    /// Copies the calendar items to the clipboard
+    /// </summary>
+    public class CopyWorker : DownloadWorker
+    {
+        /// <summary>
+        /// Creates a new CopyWorker
+        /// </summary>
+        /// <param name="treeList"></param>
+        public CopyWorker(CtrlBaseTreeList<NewCalendarEventArgs> treeList) : base(treeList)
+        {
+        }
+
+        /// <summary>
+        /// Puts the downloaded files on the clipboard as a file-drop list
+        /// </summary>
+        /// <param name="param"></param>
+        /// <returns></returns>
+        protected override IList<NewCalendarEventArgs> _RunAfter(IList<NewCalendarEventArgs> param)
+        {
+            StringCollection files = new StringCollection();
+            files.AddRange(param.Select(calenderArgs => calenderArgs.BinaryFilePath).ToArray());
+            Clipboard.SetFileDropList(files);
+            return base._RunAfter(param);
+        }
+    }
+
+    /// <summary>
+    /// Opens the comment of the calendar item
+    /// </summary>
+    public class CommentWorker : DownloadWorker
+    {
+        /// <summary>
+        /// Creates a new CommentWorker
+        /// </summary>
+        /// <param name="treeList"></param>
+        public CommentWorker(CtrlBaseTreeList<NewCalendarEventArgs> treeList) : base(treeList)
+        {
+        }
+
+        /// <summary>
+        /// Asks for the comment view of each downloaded item
+        /// </summary>
+        /// <param name="param"></param>
+        /// <returns></returns>
+        protected override IList<NewCalendarEventArgs> _RunAfter(IList<NewCalendarEventArgs> param)
+        {
+            foreach (NewCalendarEventArgs calenderArgs in param)
+            {
+                Framework.Actions.PerformAction(Actions.ViewComment, this, new ViewAppointmentArgs(calenderArgs.Calendar, calenderArgs.BinaryFilePath));
+            }
+            return base._RunAfter(param);
         }
     }
 }
