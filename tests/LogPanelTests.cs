@@ -98,7 +98,7 @@ namespace CalendarLog.Tests
 				Assert.Equal(large.Id, shown.ItemId);
 				Assert.Contains("xxxx", File.ReadAllText(shown.BinaryFilePath));
 				LoadingCalendarEventArgs progress = (LoadingCalendarEventArgs)p.Done(Actions.ShowProgress).Last();
-				Assert.Equal(progress.TotalValue, progress.CurrentValue);
+				Assert.Equal(new[] { new FileInfo(shown.BinaryFilePath).Length, progress.TotalValue }, new[] { progress.TotalValue, progress.CurrentValue });
 				int reported = p.Done(Actions.ShowProgress).Count;
 
 				p.Click("knownButtonItem");

@@ -51,7 +51,14 @@ namespace PELDEBEX.Library.BaseWorker
 			FrmProgress.Run(showProgress, owner, form =>
 			{
 				m_frmProgress = form;
-				_RunAfter(_Run(args, raiseProgress));
+				try
+				{
+					_RunAfter(_Run(args, raiseProgress));
+				}
+				finally
+				{
+					m_frmProgress = null;
+				}
 			});
 		}
 
