@@ -188,14 +188,17 @@ namespace PELDEBEX.Library.BaseTreeList
 		public void UpdateArgs(T args, bool ifFilter, bool ifRefreshRow)
 		{
 			m_args[args.UID] = args;
-			DataRow row = m_table.Rows.Find(args.UID);
 			if (ifFilter)
 			{
 				ShowArgs(args, ifRefreshRow);
 			}
-			else if (row != null && ifRefreshRow)
+			else if (ifRefreshRow)
 			{
-				m_host.GetDataRow(args, row);
+				DataRow row = m_table.Rows.Find(args.UID);
+				if (row != null)
+				{
+					m_host.GetDataRow(args, row);
+				}
 			}
 			Invalidate(true);
 		}
