@@ -385,11 +385,11 @@ namespace PELDEBEX.Client.Calendar.LogPanel
 
 			TreeList.Columns["COL2"].Caption = "COL2";
 			TreeList.Columns["COL2"].Format.FormatType = FormatType.DateTime;
-			TreeList.Columns["COL2"].Format.FormatString = "yyyy/MM/dd hh:mm";
+			TreeList.Columns["COL2"].Format.FormatString = "yyyy/MM/dd HH:mm";
 
 			TreeList.Columns["COL3"].Caption = "COL3";
 			TreeList.Columns["COL3"].Format.FormatType = FormatType.DateTime;
-			TreeList.Columns["COL3"].Format.FormatString = "yyyy/MM/dd hh:mm";
+			TreeList.Columns["COL3"].Format.FormatString = "yyyy/MM/dd HH:mm";
 
 			TreeList.Columns["COL4"].Caption = "COL4";
 

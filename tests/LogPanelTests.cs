@@ -58,6 +58,7 @@ namespace CalendarLog.Tests
 		{
 			CalendarUser meeting = Entry(3, type: CalendarType.Meeting, comment: true), plain = Entry(1);
 			meeting.VisualLabelId = Guid.NewGuid();
+			meeting.StartTime = new DateTime(2026, 12, 3, 15, 30, 0, DateTimeKind.Local).ToUniversalTime();
 			plain.VisualLabelId = Guid.NewGuid();
 			using (Panel p = new Panel().With(meeting, plain, Entry(2, known: false)))
 			{
@@ -67,6 +68,8 @@ namespace CalendarLog.Tests
 				Assert.Equal(new[] { "Entry 3", "Entry 1" }, p.Rows());
 				Assert.Equal(new object[] { meeting.StartTime.ToLocalTime(), meeting.EndTime.ToLocalTime(), "Room 3", "Work" }, p.Row(meeting).ItemArray.Skip(5));
 				Assert.Equal("", p.Row(plain)["COL5"]);
+				DataGridView grid = p.Log.TreeList.Controls.OfType<DataGridView>().Single();
+				Assert.Equal("2026/12/03 15:30", grid.Rows[0].Cells[p.Log.TreeList.Columns.IndexOf(p.Log.TreeList.Columns["COL2"])].FormattedValue);
 				Assert.Equal(Icon(ControlIconList.MeetingComment), Pixel(p.Row(meeting)["ICON"]));
 				Assert.Equal(Icon(ControlIconList.AppointmentList), Pixel(p.Row(plain)["ICON"]));
 			}
