@@ -259,9 +259,11 @@ namespace CalendarLog.Tests
 
 				string cached = p.Args(entry).BinaryFilePath = Path.GetTempFileName();
 				entry.Subject = "Changed";
+				entry.StartTime = entry.StartTime.AddDays(5);
 				Default.RaiseEvent(ModuleEvents.Update, null, new UpdateCalendarArgs(NewArgs(entry), entry));
 				Assert.False(File.Exists(cached));
 				Assert.Equal("Changed", p.Row(entry)["COL1"]);
+				Assert.Equal(entry.Id.ToString(), p.Log.TreeList.FocusedArgs.UID);
 				Assert.Equal(RequestType.Update, ((RequestEventArgs)p.Done(Actions.CalendarRequestStatusUpdate).Last()).Requests.Single().Type);
 
 				int cleared = p.Done(Actions.ClearCalendarViewer).Count;

@@ -79,16 +79,24 @@ namespace DevExpress.XtraTreeList
 		public bool ShowVertLines { get; set; }
 	}
 
-	/// <summary>Column options.</summary>
+	/// <summary>Column options; FixedWidth keeps the column's width out of the fill.</summary>
 	public class TreeListOptionsColumn
 	{
+		private readonly DataGridViewColumn m_column;
+
+		internal TreeListOptionsColumn(DataGridViewColumn column) => m_column = column;
+
 		public bool AllowEdit { get; set; }
 		public bool AllowFocus { get; set; }
 		public bool AllowMove { get; set; }
 		public bool AllowMoveToCustomizationForm { get; set; }
 		public bool AllowSize { get; set; }
 		public bool AllowSort { get; set; }
-		public bool FixedWidth { get; set; }
+		public bool FixedWidth
+		{
+			get => m_column.AutoSizeMode == DataGridViewAutoSizeColumnMode.None;
+			set => m_column.AutoSizeMode = value ? DataGridViewAutoSizeColumnMode.None : DataGridViewAutoSizeColumnMode.NotSet;
+		}
 		public bool ReadOnly { get; set; }
 		public bool ShowInCustomizationForm { get; set; }
 	}
@@ -130,11 +138,13 @@ namespace DevExpress.XtraTreeList
 		private SortOrder m_sortOrder;
 		internal readonly DataGridViewColumn m_column;
 
-		internal TreeListColumn(TreeList owner, DataGridViewColumn column) { m_owner = owner; m_column = column; }
+		internal TreeListColumn(TreeList owner, DataGridViewColumn column) { m_owner = owner; m_column = column; OptionsColumn = new TreeListOptionsColumn(column); }
 
 		public string FieldName => m_column.DataPropertyName;
-		public string Caption { get => m_column.HeaderText; set => m_column.HeaderText = value; }
-		public int Width { get => m_column.Width; set => m_column.Width = value; }
+		/// <summary>The header's text; the header repaints with it.</summary>
+		public string Caption { get => m_column.HeaderText; set { m_column.HeaderText = value; m_owner.Invalidate(true); } }
+		/// <summary>The width; columns share the list's width in proportion to theirs.</summary>
+		public int Width { get => m_column.Width; set { m_column.FillWeight = value; m_column.Width = value; } }
 		public FormatInfo Format { get; } = new FormatInfo();
 		/// <summary>Sorts by this column only; None unsorts.</summary>
 		public SortOrder SortOrder
@@ -148,7 +158,7 @@ namespace DevExpress.XtraTreeList
 			}
 		}
 		public RepositoryItem ColumnEdit { get; set; }
-		public TreeListOptionsColumn OptionsColumn { get; } = new TreeListOptionsColumn();
+		public TreeListOptionsColumn OptionsColumn { get; }
 	}
 
 	/// <summary>Shown columns; this[fieldName] is null if none.</summary>
@@ -178,21 +188,28 @@ namespace DevExpress.XtraTreeList
 		{
 			Dock = DockStyle.Fill, ReadOnly = true, SelectionMode = DataGridViewSelectionMode.FullRowSelect, RowHeadersVisible = false,
 			AllowUserToAddRows = false, AllowUserToDeleteRows = false, AutoGenerateColumns = false,
+			AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill,
 		};
 		private readonly ConditionalWeakTable<DataRow, TreeListNode> m_nodes = new ConditionalWeakTable<DataRow, TreeListNode>();
 		private DataTable m_table;
+		private CurrencyManager m_manager;
 		private TreeListNode m_focusedNode;
+		private TreeListNode m_lostNode;
+		private IList<TreeListNode> m_selection = new List<TreeListNode>();
+		private bool m_syncing;
 
 		public TreeList()
 		{
 			m_grid.KeyDown += (s, e) => OnKeyDown(e);
-			m_grid.SelectionChanged += (s, e) => SelectionChanged?.Invoke(this, e);
-			m_grid.CurrentCellChanged += (s, e) =>
+			// While the grid follows a change of the list, its focus and selection moves are its own, not the user's.
+			m_grid.SelectionChanged += (s, e) => { if (!m_syncing) SetSelection(); };
+			m_grid.CurrentCellChanged += (s, e) => { if (!m_syncing) SetFocus(NodeOf(m_grid.CurrentRow), m_focusedNode); };
+			// The grid's currency manager has just subscribed to the list's changes: ours come after, once the grid has followed them.
+			m_grid.DataBindingComplete += (s, e) =>
 			{
-				TreeListNode node = FocusedNode, old = m_focusedNode;
-				if (node == old) return;
-				m_focusedNode = node;
-				FocusedNodeChanged?.Invoke(this, new FocusedNodeChangedEventArgs(old, node));
+				m_manager = (CurrencyManager)m_grid.BindingContext[m_grid.DataSource];
+				m_table.DefaultView.ListChanged -= OnListChanged;
+				m_table.DefaultView.ListChanged += OnListChanged;
 			};
 			m_grid.CellPainting += (s, e) =>
 			{
@@ -241,7 +258,13 @@ namespace DevExpress.XtraTreeList
 			get => m_table;
 			set
 			{
+				if (m_table != null)
+				{
+					m_table.DefaultView.ListChanged -= OnListChanging;
+					m_table.DefaultView.ListChanged -= OnListChanged;
+				}
 				m_table = value as DataTable;
+				m_manager = null;
 				m_grid.DataSource = null;
 				m_grid.Columns.Clear();
 				Columns.Clear();
@@ -257,9 +280,8 @@ namespace DevExpress.XtraTreeList
 					m_grid.Columns.Add(column);
 					Columns.Add(new TreeListColumn(this, column));
 				}
+				m_table.DefaultView.ListChanged += OnListChanging;
 				m_grid.DataSource = m_table.DefaultView;
-				// As in a tree list, rows arriving with none focused focus the top one.
-				m_table.DefaultView.ListChanged += (s, e) => { if (m_grid.CurrentRow == null) MoveFirst(); };
 			}
 		}
 
@@ -274,13 +296,15 @@ namespace DevExpress.XtraTreeList
 		}
 
 		private TreeListNode NodeOf(DataGridViewRow row) => row?.DataBoundItem is DataRowView view ? m_nodes.GetValue(view.Row, r => new TreeListNode(r)) : null;
+
+		private DataGridViewRow RowOf(TreeListNode node) => node == null ? null : m_grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => NodeOf(r) == node);
 		#endregion
 
 		#region Focus and selection
-		/// <summary>The current row, or null.</summary>
-		public TreeListNode FocusedNode => NodeOf(m_grid.CurrentRow);
+		/// <summary>The focused row, or null.</summary>
+		public TreeListNode FocusedNode => m_focusedNode;
 		/// <summary>Selected rows, in display order.</summary>
-		public IList<TreeListNode> Selection => m_grid.SelectedRows.Cast<DataGridViewRow>().OrderBy(r => r.Index).Select(NodeOf).ToList();
+		public IList<TreeListNode> Selection => m_selection;
 		public event FocusedNodeChangedEventHandler FocusedNodeChanged;
 		public event EventHandler SelectionChanged;
 
@@ -288,9 +312,86 @@ namespace DevExpress.XtraTreeList
 		public void MoveFirst()
 		{
 			if (m_grid.Rows.Count == 0) return;
-			m_grid.CurrentCell = m_grid.Rows[0].Cells[0];
-			m_grid.ClearSelection();
-			m_grid.Rows[0].Selected = true;
+			TreeListNode node = NodeOf(m_grid.Rows[0]);
+			ShowOnGrid(m_grid.Rows[0], new[] { node });
+			SetFocus(node, m_focusedNode);
+			SetSelection();
+		}
+
+		/// <summary>Heard before the grid's currency manager, which is bound after it.</summary>
+		private void OnListChanging(object sender, ListChangedEventArgs e) => m_syncing = m_manager != null;
+
+		/// <summary>
+		/// After the grid has followed a change of the list, which keeps its rows by index: focus and selection
+		/// go back to the rows they were on. When the focused row went, the focus settles once the change is
+		/// done; rows arriving with none focused focus the top one, as in a tree list.
+		/// </summary>
+		private void OnListChanged(object sender, ListChangedEventArgs e)
+		{
+			m_syncing = false;
+			if (m_focusedNode != null && RowOf(m_focusedNode) == null)
+			{
+				m_lostNode = m_focusedNode;
+				m_focusedNode = null;
+				if (IsHandleCreated) BeginInvoke(new Action(SettleFocus));
+				else SettleFocus();
+			}
+			if (m_focusedNode == null && m_lostNode == null)
+			{
+				MoveFirst();
+				return;
+			}
+			ShowOnGrid(RowOf(m_focusedNode), m_selection);
+			SetSelection();
+		}
+
+		/// <summary>Focuses and selects the grid's current row, or the top one (none when no row is left), for the focused row that went.</summary>
+		private void SettleFocus()
+		{
+			TreeListNode lost = m_lostNode;
+			m_lostNode = null;
+			if (m_focusedNode != null || IsDisposed) return;
+			DataGridViewRow row = m_grid.CurrentRow?.Index >= 0 ? m_grid.CurrentRow : m_grid.Rows.Cast<DataGridViewRow>().FirstOrDefault();
+			TreeListNode node = NodeOf(row);
+			ShowOnGrid(row, new[] { node });
+			SetFocus(node, lost);
+			SetSelection();
+		}
+
+		/// <summary>Puts the grid's current row and selection on the given rows, its own events unheard.</summary>
+		private void ShowOnGrid(DataGridViewRow focused, IList<TreeListNode> selection)
+		{
+			m_syncing = true;
+			try
+			{
+				if (focused != null)
+				{
+					// The currency manager's position too: the grid moves to it on the list's next change.
+					m_manager.Position = focused.Index;
+					m_grid.CurrentCell = focused.Cells[0];
+				}
+				m_grid.ClearSelection();
+				foreach (DataGridViewRow row in m_grid.Rows.Cast<DataGridViewRow>().Where(r => selection.Contains(NodeOf(r)))) row.Selected = true;
+			}
+			finally
+			{
+				m_syncing = false;
+			}
+		}
+
+		private void SetFocus(TreeListNode node, TreeListNode old)
+		{
+			m_focusedNode = node;
+			if (node != old) FocusedNodeChanged?.Invoke(this, new FocusedNodeChangedEventArgs(old, node));
+		}
+
+		/// <summary>Takes the grid's selected rows; raises SelectionChanged when they are other rows than before.</summary>
+		private void SetSelection()
+		{
+			IList<TreeListNode> selection = m_grid.SelectedRows.Cast<DataGridViewRow>().OrderBy(r => r.Index).Select(NodeOf).ToList();
+			bool same = selection.Count == m_selection.Count && !selection.Except(m_selection).Any();
+			m_selection = selection;
+			if (!same) SelectionChanged?.Invoke(this, EventArgs.Empty);
 		}
 		#endregion
 
