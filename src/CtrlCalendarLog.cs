@@ -726,7 +726,10 @@ namespace PELDEBEX.Client.Calendar.LogPanel
 				}
 
 				findButtonItem.Visibility = ShowKnownItems ? BarItemVisibility.Always : BarItemVisibility.Never;
-				findButtonItem.Visibility = TreeList.Selection.Count == 1 ? BarItemVisibility.Always : BarItemVisibility.Never;
+				if (TreeList.Selection.Count != 1)
+				{
+					findButtonItem.Visibility = BarItemVisibility.Never;
+				}
 				commentButtonItem.Visibility = Global.Global.IsEnabled(ClientFeatureType.Comment) && TreeList.Selection.Count == 1 && PELDEBEX.Client.Access.Cache.Shared.PermissionDB.IsAuthorized(TreeList.SelectionArgs.ToArray(), PELDEBEX.ServerCluster.Entity.AccessRight.Update) ? BarItemVisibility.Always : BarItemVisibility.Never;
 			}
 			finally
