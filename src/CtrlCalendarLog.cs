@@ -46,15 +46,15 @@ using TabPage = PELDEBEX.Client.Framework.Main.NewItemPanel.TabPage;
 namespace PELDEBEX.Client.Calendar.LogPanel
 {
 	[Module("Calendar.LogPanel.Modules.CtrlCalendarLog")]
-	public sealed class CtrlCalendarLog: PELDEBEX.Client.Framework.BaseUserControl, PELDEBEX.Library.BaseTreeList.ITreeListHost<PELDEBEX.Client.Framework.Calendar.Action.EventArgs.NewCalendarEventArgs>
+	public sealed class CtrlCalendarLog: BaseUserControl, ITreeListHost<NewCalendarEventArgs>
 	{
 		#region Variable Declaration
 
 		private static readonly ILogger _logger = AppLogger.CreateLogger(MethodBase.GetCurrentMethod()?.DeclaringType);
 
-		private IEnumerable<PELDEBEX.ServerCluster.Calendar.CalendarCategory> _categoryList;
+		private IEnumerable<CalendarCategory> _categoryList;
 
-		private readonly PELDEBEX.Client.Access.Proxy.IClientImpl server;
+		private readonly IClientImpl server;
 
 		private int noteIconIndex;
 
@@ -70,9 +70,9 @@ namespace PELDEBEX.Client.Calendar.LogPanel
 
 		private int unknownIconIndex;
 
-		private PELDEBEX.Library.BaseWorker.CountWorker<PELDEBEX.Client.Framework.Calendar.Action.EventArgs.NewCalendarEventArgs> uploadWorker;
+		private CountWorker<NewCalendarEventArgs> uploadWorker;
 
-		private PELDEBEX.Library.BaseTreeList.CtrlBaseTreeList<PELDEBEX.Client.Framework.Calendar.Action.EventArgs.NewCalendarEventArgs> logTreeList;
+		private CtrlBaseTreeList<NewCalendarEventArgs> logTreeList;
 
 		private LoadWorker loadWorker;
 
@@ -148,19 +148,19 @@ namespace PELDEBEX.Client.Calendar.LogPanel
 
 			this.barManager.Images = ControlIconList.ImageList;
 
-			noteIconIndex = PELDEBEX.Client.Icon.ControlIconList.Calendar; ;
-			meetingIconIndex = PELDEBEX.Client.Icon.ControlIconList.MeetingList;
-			appointmentIconIndex = PELDEBEX.Client.Icon.ControlIconList.AppointmentList;
-			meetingCommentIconIndex = PELDEBEX.Client.Icon.ControlIconList.MeetingComment;
-			calendarCommentIconIndex = PELDEBEX.Client.Icon.ControlIconList.CalendarComment;
-			knownIconIndex = PELDEBEX.Client.Icon.ControlIconList.Known;
-			unknownIconIndex = PELDEBEX.Client.Icon.ControlIconList.Unknown;
-			this.deleteButtonItem.ImageIndex = PELDEBEX.Client.Icon.ControlIconList.Remove;
-			this.knownButtonItem.ImageIndex = PELDEBEX.Client.Icon.ControlIconList.Known;
-			this.findButtonItem.ImageIndex = PELDEBEX.Client.Icon.ControlIconList.FindEntity;
-			this.copyButtonItem.ImageIndex = PELDEBEX.Client.Icon.ControlIconList.Copy;
-			this.viewButtonItem.ImageIndex = PELDEBEX.Client.Icon.ControlIconList.Open;
-			this.commentButtonItem.ImageIndex = PELDEBEX.Client.Icon.ControlIconList.Comment;
+			noteIconIndex = ControlIconList.Calendar;
+			meetingIconIndex = ControlIconList.MeetingList;
+			appointmentIconIndex = ControlIconList.AppointmentList;
+			meetingCommentIconIndex = ControlIconList.MeetingComment;
+			calendarCommentIconIndex = ControlIconList.CalendarComment;
+			knownIconIndex = ControlIconList.Known;
+			unknownIconIndex = ControlIconList.Unknown;
+			this.deleteButtonItem.ImageIndex = ControlIconList.Remove;
+			this.knownButtonItem.ImageIndex = ControlIconList.Known;
+			this.findButtonItem.ImageIndex = ControlIconList.FindEntity;
+			this.copyButtonItem.ImageIndex = ControlIconList.Copy;
+			this.viewButtonItem.ImageIndex = ControlIconList.Open;
+			this.commentButtonItem.ImageIndex = ControlIconList.Comment;
 
 			TreeList.EnableHighlight = true;
 			TreeList.EnableKeyEvents = true;
@@ -249,7 +249,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
 
 				RefreshSubjectColumn();
 
-				this.uploadWorker = new PELDEBEX.Library.BaseWorker.CountWorker<PELDEBEX.Client.Framework.Calendar.Action.EventArgs.NewCalendarEventArgs>(PELDEBEX.ServerCluster.Object.ItemType.Calendar, TreeList);
+				this.uploadWorker = new CountWorker<NewCalendarEventArgs>(ItemType.Calendar, TreeList);
 				this.uploadWorker.ResetCount();
 
 				TreeList.MoveFocusToTop();
@@ -273,7 +273,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
 
 			int iIconIndex;
 
-			if (log.Calendar.CalendarType == PELDEBEX.ServerCluster.Calendar.CalendarType.Meeting)
+			if (log.Calendar.CalendarType == CalendarType.Meeting)
 			{
 				iIconIndex = log.CommentId != Guid.Empty ? meetingCommentIconIndex : meetingIconIndex;
 			}
@@ -424,7 +424,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
 		{
 			NewCalendarEventArgs logArgs = (NewCalendarEventArgs)args;
 			// Series masters are ignored. Only single or occurrence entries get a row in the list.
-			if (logArgs.Calendar.RecurrenceType == PELDEBEX.ServerCluster.Calendar.RecurrenceType.RecurrenceSeries)
+			if (logArgs.Calendar.RecurrenceType == RecurrenceType.RecurrenceSeries)
 			{
 				return null;
 			}
@@ -433,7 +433,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
 			// the entry in this tree list.
 			TreeList.AddArgs(logArgs);
 			List<RequestInfo> requests = new List<RequestInfo>
-										{new RequestInfo(TreeList, RequestType.Upload, PELDEBEX.ServerCluster.Object.ItemType.Calendar, logArgs.Calendar.Id, null, logArgs)};
+										{new RequestInfo(TreeList, RequestType.Upload, ItemType.Calendar, logArgs.Calendar.Id, null, logArgs)};
 			Actions.PerformAction(Modules.StatusPanelModule, Actions.CalendarRequestStatusUpdate, Modules.CalendarLogModule, new RequestEventArgs(requests));
 
 			return null;
@@ -480,7 +480,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
 			{
 				List<RequestInfo> requests = new List<RequestInfo>
 											{
-											new RequestInfo(TreeList, RequestType.Upload, PELDEBEX.ServerCluster.Object.ItemType.Calendar, logArgs.Calendar.Id, null, logArgs)
+											new RequestInfo(TreeList, RequestType.Upload, ItemType.Calendar, logArgs.Calendar.Id, null, logArgs)
 											};
 				Actions.PerformAction(Modules.StatusPanelModule, Actions.CalendarRequestStatusUpdate, Modules.CalendarLogModule, new RequestEventArgs(requests));
 			}
@@ -499,7 +499,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
 
 			List<RequestInfo> requestInfos = new List<RequestInfo>
 										{
-                                            new RequestInfo(TreeList, RequestType.Update, PELDEBEX.ServerCluster.Object.ItemType.Calendar, logArgs.Calendar.Id, calenderArgs.ItemNew, logArgs)
+                                            new RequestInfo(TreeList, RequestType.Update, ItemType.Calendar, logArgs.Calendar.Id, calenderArgs.ItemNew, logArgs)
 										};
             Actions.PerformAction(Modules.StatusPanelModule, Actions.CalendarRequestStatusUpdate, Modules.CalendarLogModule, new RequestEventArgs(requestInfos));
 
@@ -730,7 +730,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
 				{
 					findButtonItem.Visibility = BarItemVisibility.Never;
 				}
-				commentButtonItem.Visibility = Global.Global.IsEnabled(ClientFeatureType.Comment) && TreeList.Selection.Count == 1 && PELDEBEX.Client.Access.Cache.Shared.PermissionDB.IsAuthorized(TreeList.SelectionArgs.ToArray(), PELDEBEX.ServerCluster.Entity.AccessRight.Update) ? BarItemVisibility.Always : BarItemVisibility.Never;
+				commentButtonItem.Visibility = Global.Global.IsEnabled(ClientFeatureType.Comment) && TreeList.Selection.Count == 1 && PermissionDB.IsAuthorized(TreeList.SelectionArgs.ToArray(), AccessRight.Update) ? BarItemVisibility.Always : BarItemVisibility.Never;
 			}
 			finally
 			{
@@ -817,7 +817,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
 
 		private void FindLinkedItem(Entity entity)
 		{
-			IEntityItem item = PELDEBEX.Client.Access.Cache.Shared.CommonDB.GetEntityItem(entity);
+			IEntityItem item = CommonDB.GetEntityItem(entity);
 			if (item == null)
 			{
 				PELDEBEXMessageBox.Show(LanguageService.GetString(LanguageConstant.DELETED), LanguageService.GetString(LanguageConstant.INFORM), MessageBoxButtons.OK, MessageBoxIcon.Warning);
