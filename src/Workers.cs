@@ -8,6 +8,7 @@ using PELDEBEX.Library.BaseTreeList;
 using PELDEBEX.ServerCluster.Object;
 using PELDEBEX.Client.Global;
 using PELDEBEX.ServerCluster.Calendar;
+using PELDEBEX.ServerCluster.Common;
 using PELDEBEX.Client.Framework;
 using PELDEBEX.Client.Framework.Calendar.Action.EventArgs;
 using PELDEBEX.Client.Framework.Calendar.Editor.EventArgs;
@@ -28,7 +29,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
         public DownloadWorker(CtrlBaseTreeList<NewCalendarEventArgs> treeList)
         {
             m_treeList = treeList;
-            m_itemType = PELDEBEX.ServerCluster.Object.ItemType.Calendar;
+            m_itemType = ItemType.Calendar;
         }
 
         /// <summary>
@@ -45,7 +46,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
             {
                 // A handler is attached only when the caller wants progress, so a silent download
                 // reports nothing to the worker.
-                m_db.OnProgress += new System.EventHandler<PELDEBEX.ServerCluster.Common.FileTransferEventArgs>(m_db_OnProgress);
+                m_db.OnProgress += m_db_OnProgress;
             }
 
             try
@@ -59,7 +60,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
                     // Unsubscribing in finally, even when Download throws, keeps the shared
                     // CalendarDB from holding a handler on this worker and firing into it on a
                     // later transfer.
-                    m_db.OnProgress -= new System.EventHandler<PELDEBEX.ServerCluster.Common.FileTransferEventArgs>(m_db_OnProgress);
+                    m_db.OnProgress -= m_db_OnProgress;
                 }
             }
         }
@@ -67,7 +68,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
         /// Raises worker progress from each transfer event of the calendar DB; it only receives
         /// events while Download has it subscribed.
         /// </summary>
-        void m_db_OnProgress(object o, PELDEBEX.ServerCluster.Common.FileTransferEventArgs s)
+        void m_db_OnProgress(object o, FileTransferEventArgs s)
         {
             this.OnWorkerProgress(s.BytesTransferred, s.BytesTotal, s.Message);
         }
@@ -95,7 +96,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
         public EditWorker(CtrlBaseTreeList<NewCalendarEventArgs> treeList)
         {
             m_treeList = treeList;
-            m_itemType = PELDEBEX.ServerCluster.Object.ItemType.Calendar;
+            m_itemType = ItemType.Calendar;
         }
     }
 
@@ -115,7 +116,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
         {
             this.Host = host;
             m_itemDB = itemDB;
-            m_itemType = PELDEBEX.ServerCluster.Object.ItemType.Calendar;
+            m_itemType = ItemType.Calendar;
         }
 
         /// <summary>
@@ -135,7 +136,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
         /// </summary>
         /// <param name="item"></param>
         /// <returns></returns>
-        public NewCalendarEventArgs GetArgs(PELDEBEX.ServerCluster.Calendar.CalendarUser item)
+        public NewCalendarEventArgs GetArgs(CalendarUser item)
         {
             // The cast assumes every CalendarUser from ReadAll is also a Calendar; one that is not
             // throws InvalidCastException and fails the whole load. The new-state fields are
@@ -156,7 +157,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
         public MarkReadWorker(CtrlBaseTreeList<NewCalendarEventArgs> treeList)
         {
             m_treeList = treeList;
-            m_itemType = PELDEBEX.ServerCluster.Object.ItemType.Calendar;
+            m_itemType = ItemType.Calendar;
         }
     }
 
@@ -174,7 +175,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
         public OpenWorker(CtrlBaseTreeList<NewCalendarEventArgs> treeList)
         {
             m_treeList = treeList;
-            m_itemType = PELDEBEX.ServerCluster.Object.ItemType.Calendar;
+            m_itemType = ItemType.Calendar;
         }
 
         /// <summary>
@@ -189,7 +190,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
             m_db = ServerProvider.Server.CalendarDB;
             if (ifRaiseProgress)
             {
-                m_db.OnProgress += new System.EventHandler<PELDEBEX.ServerCluster.Common.FileTransferEventArgs>(m_db_OnProgress);
+                m_db.OnProgress += m_db_OnProgress;
             }
 
             try
@@ -202,11 +203,11 @@ namespace PELDEBEX.Client.Calendar.LogPanel
                 {
                     // Removed in finally so the handler never outlives the download, even when it
                     // fails.
-                    m_db.OnProgress -= new System.EventHandler<PELDEBEX.ServerCluster.Common.FileTransferEventArgs>(m_db_OnProgress);
+                    m_db.OnProgress -= m_db_OnProgress;
                 }
             }
         }
-        void m_db_OnProgress(object o, PELDEBEX.ServerCluster.Common.FileTransferEventArgs s)
+        void m_db_OnProgress(object o, FileTransferEventArgs s)
         {
             this.OnWorkerProgress(s.BytesTransferred, s.BytesTotal, s.Message);
         }
@@ -230,7 +231,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
                 // Null entries in the list are skipped and open no viewer.
                 if (calenderArgs != null)
                 {
-                    Framework.Actions.PerformAction(Actions.ViewItem, this, new ViewAppointmentArgs(calenderArgs.Calendar, calenderArgs.BinaryFilePath));
+                    Actions.PerformAction(Actions.ViewItem, this, new ViewAppointmentArgs(calenderArgs.Calendar, calenderArgs.BinaryFilePath));
                 }
             }
             // The base step still runs after the viewers are requested, and its result is what
@@ -251,7 +252,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
         public RemoveWorker(CtrlBaseTreeList<NewCalendarEventArgs> treeList)
         {
             m_treeList = treeList;
-            m_itemType = PELDEBEX.ServerCluster.Object.ItemType.Calendar;
+            m_itemType = ItemType.Calendar;
         }
     }
 
@@ -304,7 +305,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
         {
             foreach (NewCalendarEventArgs calenderArgs in param)
             {
-                Framework.Actions.PerformAction(Actions.ViewComment, this, new ViewAppointmentArgs(calenderArgs.Calendar, calenderArgs.BinaryFilePath));
+                Actions.PerformAction(Actions.ViewComment, this, new ViewAppointmentArgs(calenderArgs.Calendar, calenderArgs.BinaryFilePath));
             }
             return base._RunAfter(param);
         }
