@@ -56,7 +56,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
 
 		private readonly IClientImpl server;
 
-		private int noteIconIndex;
+		private int calendarIconIndex;
 
 		private int meetingIconIndex;
 
@@ -148,7 +148,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
 
 			this.barManager.Images = ControlIconList.ImageList;
 
-			noteIconIndex = ControlIconList.Calendar;
+			calendarIconIndex = ControlIconList.Calendar;
 			meetingIconIndex = ControlIconList.MeetingList;
 			appointmentIconIndex = ControlIconList.AppointmentList;
 			meetingCommentIconIndex = ControlIconList.MeetingComment;
@@ -1139,7 +1139,7 @@ namespace PELDEBEX.Client.Calendar.LogPanel
 			if (args.Column.FieldName != "ICON") { return; }
 			if (args.Column.SortOrder != System.Windows.Forms.SortOrder.None) { return; }
 			args.Painter.DrawObject(args.ObjectArgs); // base drawing
-			args.Graphics.DrawImageUnscaled(ControlIconList.ImageList.Images[noteIconIndex], args.CaptionRect.Location);
+			args.Graphics.DrawImageUnscaled(ControlIconList.ImageList.Images[calendarIconIndex], args.CaptionRect.Location);
 			args.Handled = true;
 		}
 		#endregion
